@@ -1,0 +1,12 @@
+namespace CMUpdateCommon
+{
+  /// <summary>
+  /// Holds no members.
+  /// </summary>
+  class CMAccessTools
+  {
+
+
+
+  }
+}
