@@ -224,7 +224,7 @@ namespace Tests
             handled.Shown = Ui.Answer(() => Tools.HandleServerMessage(form, ref client, form, message, out handled.NoP10Start), answer);
             handled.FormClosed = form.IsDisposed;
             form.Dispose();
-            if (!service.Join(0))
+            if (!handled.NoP10Start)
             {
                 // Nothing was pushed: an empty message ends the service thread.
                 new NamedPipeClient<IsbPipeMessage>(Constants.strServerPipeName).PushMessage(new IsbPipeMessage());
