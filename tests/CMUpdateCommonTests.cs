@@ -10,44 +10,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class CMUpdateCommonTests : IDisposable
+    public class CMUpdateCommonTests : ContainerState
     {
-        /// <summary>
-        /// Plugged in: 3-1234 with counter 5 for the firm code, 3-77 without it.
-        /// </summary>
-        protected readonly string Containers = Path.GetTempFileName();
-        protected readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-
-        public CMUpdateCommonTests()
-        {
-            File.WriteAllLines(Containers, new[] { "3-77 5000=2", "3-1234 101818=5" });
-            Environment.SetEnvironmentVariable("CODEMETER_STANDIN", Containers);
-            Directory.CreateDirectory(Folder);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("CODEMETER_STANDIN", null);
-        }
-
-        /// <summary>
-        /// Writes the container's list file and an update file for each name, which sets the
-        /// container's counter to the end of its range.
-        /// </summary>
-        protected static void WriteUpdates(string folder, string serial, params string[] names)
-        {
-            var list = new List<CMUpdateFileInfo>();
-            foreach (string name in names)
-            {
-                var info = new CMUpdateFileInfo(name, "", false);
-                list.Add(info);
-                if (info.ValidFileName)
-                    File.WriteAllText(Path.Combine(folder, name), serial + " 101818=" + info.EndFUC);
-            }
-            using (var writer = new StreamWriter(Path.Combine(folder, serial + ".xml")))
-                new XmlSerializer(typeof(List<CMUpdateFileInfo>)).Serialize(writer, list);
-        }
-
         private UpdateTool LocalTool()
         {
             WriteUpdates(Folder, "3-1234", "3-1234[7-9].WibuCmRaU", "3-1234[3-5].WibuCmRaU", "3-1234[5-7].WibuCmRaU");

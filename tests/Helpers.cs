@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Serialization;
+using CMUpdateCommon;
 using System.Windows.Forms;
 using DotNETAllgemein;
 using Microsoft.Win32;
@@ -62,6 +64,70 @@ namespace Tests
         {
             p.Kill();
             p.WaitForExit();
+        }
+    }
+
+    public abstract class ContainerState : IDisposable
+    {
+        /// <summary>
+        /// Plugged in: 3-1234 with counter 5 for the firm code, 3-77 without it.
+        /// </summary>
+        protected readonly string Containers = Path.GetTempFileName();
+        protected readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+        protected ContainerState()
+        {
+            File.WriteAllLines(Containers, new[] { "3-77 5000=2", "3-1234 101818=5" });
+            Environment.SetEnvironmentVariable("CODEMETER_STANDIN", Containers);
+            Directory.CreateDirectory(Folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("CODEMETER_STANDIN", null);
+        }
+
+        /// <summary>
+        /// Writes the container's list file and an update file for each name, which sets the
+        /// container's counter to the end of its range.
+        /// </summary>
+        protected static void WriteUpdates(string folder, string serial, params string[] names)
+        {
+            var list = new List<CMUpdateFileInfo>();
+            foreach (string name in names)
+            {
+                var info = new CMUpdateFileInfo(name, "", false);
+                list.Add(info);
+                File.WriteAllText(Path.Combine(folder, name), serial + " 101818=" + info.EndFUC);
+            }
+            using (var writer = new StreamWriter(Path.Combine(folder, serial + ".xml")))
+                new XmlSerializer(typeof(List<CMUpdateFileInfo>)).Serialize(writer, list);
+        }
+    }
+
+    /// <summary>
+    /// The update-server stand-in, started once for the test run on a folder of its own.
+    /// </summary>
+    public static class UpdateServer
+    {
+        private static readonly Lazy<string> root = new Lazy<string>(Start);
+
+        /// <summary>
+        /// The folder served as https://updates.example/.
+        /// </summary>
+        public static string Root { get { return root.Value; } }
+
+        private static string Start()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "update-server-www");
+            Directory.CreateDirectory(dir);
+            string top = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(top, "stubs/update-server/start.sh")))
+                top = Path.GetDirectoryName(top);
+            Process start = Process.Start("bash", "\"" + Path.Combine(top, "stubs/update-server/start.sh") + "\" \"" + dir + "\"");
+            start.WaitForExit();
+            Assert.Equal(0, start.ExitCode);
+            return dir;
         }
     }
 
