@@ -4,9 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Serialization;
 using CMUpdateCommon;
-using System.Windows.Forms;
 using DotNETAllgemein;
 using Microsoft.Win32;
 using OnlineUpdate;
@@ -19,7 +19,8 @@ namespace Tests
 {
     /// <summary>
     /// Puts the product's state back before and after each test: no marker, wait-time or language
-    /// file, update mode WinService, a client OS; Zeichenprogramm.exe (version 34, revision 100) beside the program.
+    /// file, update mode WinService, a client OS; Zeichenprogramm.exe (version 34, revision 100)
+    /// beside the program.
     /// </summary>
     public abstract class ProductState : IDisposable
     {
@@ -34,7 +35,7 @@ namespace Tests
             Reset();
         }
 
-        public virtual void Dispose()
+        public void Dispose()
         {
             Reset();
         }
