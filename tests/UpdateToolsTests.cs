@@ -62,6 +62,15 @@ namespace Tests
             Assert.True(Tools.ReadUpdateInfo(file, out read));
             Assert.Equal(8, read.Revision);
             Assert.False(Tools.ReadUpdateInfo(file + ".missing", out read));
+
+            // A file that can't be read leaves the mutex free for another process (here a thread).
+            File.WriteAllText(file, "<UpdateInfo>");
+            Assert.False(Tools.ReadUpdateInfoWithMutex(file, out read));
+            bool written = false;
+            var other = new Thread(() => written = Tools.WriteUpdateInfoWithMutex(file, ref ui));
+            other.Start();
+            other.Join();
+            Assert.True(written);
         }
 
         /// <summary>

@@ -115,14 +115,10 @@ namespace CMUpdateCommon
         return false;
       }
 
-      // Parse throws on non-numeric parts or on values out of range, for example a BoxMask above
-      // 65535, so a wrong name with five parts raises an exception instead of returning false.
-      BoxMask = UInt16.Parse(b[0]);
-      SerialNumber = UInt32.Parse(b[1]);
-      startFUC = int.Parse(b[2]);
-      endFUC = int.Parse(b[3]);
-
-      return true;
+      // Non-numeric parts or values out of range, for example a BoxMask above 65535, mark the
+      // name invalid as well.
+      return UInt16.TryParse(b[0], out BoxMask) && UInt32.TryParse(b[1], out SerialNumber)
+        && int.TryParse(b[2], out startFUC) && int.TryParse(b[3], out endFUC);
     }
 
     /// <summary>

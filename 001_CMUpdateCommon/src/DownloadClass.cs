@@ -81,9 +81,11 @@ namespace CMUpdateCommon
       System.Xml.Serialization.XmlSerializer xslizer = new System.Xml.Serialization.XmlSerializer(typeof(List<CMUpdateFileInfo>));
       try
       {
-        TextReader reader = new StreamReader(InfoFile);
-        m_CMUpdateListAll = (List<CMUpdateFileInfo>)xslizer.Deserialize(reader);
-        reader.Close();
+        using (TextReader reader = new StreamReader(InfoFile))
+        {
+          m_CMUpdateListAll = (List<CMUpdateFileInfo>)xslizer.Deserialize(reader);
+          reader.Close();
+        }
 
         // CmUpdates nach StartFUC sortieren !!!
         m_CMUpdateListAll = m_CMUpdateListAll.OrderBy(cmu => cmu.StartFUC).ToList<CMUpdateFileInfo>();
@@ -325,9 +327,11 @@ namespace CMUpdateCommon
 
       try
       {
-        TextReader reader = new StreamReader(localFile);
-        info = (DownloadInfo)xslizer.Deserialize(reader);
-        reader.Close();
+        using (TextReader reader = new StreamReader(localFile))
+        {
+          info = (DownloadInfo)xslizer.Deserialize(reader);
+          reader.Close();
+        }
         // Any version different from the local one, higher or lower, fails the check, and the
         // server's message is passed back to the caller.
         if (Version != info.Version)
@@ -418,9 +422,10 @@ namespace CMUpdateCommon
           DownloadFile(myUri, localPath);
 
           // Unpack us
-          Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(localPath);
-          ExtractEntries(zip, basePath, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-          zip.Dispose();
+          using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(localPath))
+          {
+            ExtractEntries(zip, basePath, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+          }
 
           if (File.Exists(localPath))
           {

@@ -161,7 +161,7 @@ namespace OnlineUpdate
         public static bool ReadUpdateInfoWithMutex(string FileName, out UpdateInfo ui)
         {
             bool bRet = false;
-            Mutex UpdMutex = new Mutex();
+            Mutex UpdMutex = null;
             ui = new UpdateInfo();
             try
             {
@@ -169,9 +169,9 @@ namespace OnlineUpdate
 
                 if (UpdMutex.WaitOne(0))
                 {
+                    bRet = true;
                     ui = UpdateInfo.DeserializeMe(FileName);
                     UpdMutex.ReleaseMutex();
-                    bRet = true;
                 }
             }
             catch (System.Exception)
@@ -180,22 +180,30 @@ namespace OnlineUpdate
                 {
                     UpdMutex.ReleaseMutex();
                 }
+                bRet = false;
+            }
+            finally
+            {
+                if (UpdMutex != null)
+                {
+                    UpdMutex.Close();
+                }
             }
             return bRet;
         }
         public static bool WriteUpdateInfoWithMutex(string FileName, ref UpdateInfo ui)
         {
             bool bRet = false;
-            Mutex UpdMutex = new Mutex();
+            Mutex UpdMutex = null;
             try
             {
                 UpdMutex = new Mutex(false, Constants.strMutexNameUpdateInfo);
 
                 if (UpdMutex.WaitOne(0))
                 {
+                    bRet = true;
                     ui.SerializeMe(FileName);
                     UpdMutex.ReleaseMutex();
-                    bRet = true;
                 }
             }
             catch (Exception)
@@ -203,6 +211,14 @@ namespace OnlineUpdate
                 if (bRet)
                 {
                     UpdMutex.ReleaseMutex();
+                }
+                bRet = false;
+            }
+            finally
+            {
+                if (UpdMutex != null)
+                {
+                    UpdMutex.Close();
                 }
             }
             return bRet;

@@ -70,11 +70,13 @@ namespace OnlineUpdate
             // Einen XML-Serializer erzeugen.
             XmlSerializer ser = new XmlSerializer(typeof(UpdateInfo));
             // Die Textdatei erzeugen.
-            TextWriter writer = new StreamWriter(strXmlFile);
-            // Den Inhalt serialisieren und in die Datei schreiben.
-            ser.Serialize(writer, this);
-            // Datei schließen.
-            writer.Close();
+            using (TextWriter writer = new StreamWriter(strXmlFile))
+            {
+                // Den Inhalt serialisieren und in die Datei schreiben.
+                ser.Serialize(writer, this);
+                // Datei schließen.
+                writer.Close();
+            }
         }
 
         internal static UpdateInfo DeserializeMe(String strXmlFile)
@@ -82,12 +84,14 @@ namespace OnlineUpdate
             // Einen XML-Serializer erzeugen.
             XmlSerializer ser = new XmlSerializer(typeof(UpdateInfo));
             // Die Textdatei zum Lesen öffnen.
-            TextReader reader = new StreamReader(strXmlFile);
-            // Aus der Datei lesen und deserialisieren.
-            UpdateInfo tmpClass = (UpdateInfo)ser.Deserialize(reader);
-            // Datei schließen.
-            reader.Close();
-            return tmpClass;
+            using (TextReader reader = new StreamReader(strXmlFile))
+            {
+                // Aus der Datei lesen und deserialisieren.
+                UpdateInfo tmpClass = (UpdateInfo)ser.Deserialize(reader);
+                // Datei schließen.
+                reader.Close();
+                return tmpClass;
+            }
         }
     }
 }

@@ -100,12 +100,12 @@ namespace CMUpdateCommon.CmDemo3x
           acc.FirmCode = firmCode;
           acc.BoxInfo = currentBoxInfo;
           entry = cm.CmAccess(0, acc);
-          // The entry handle opened here is not released on any path of this method.
           if (entry == null)
             return false;
 
           CodeMeter.CmBoxEntry[] boxlist;
           boxlist = cm.CmGetBoxContents(entry, CodeMeter.CmGetBoxContentsOption.CM_GBC_PEN_DEM | CodeMeter.CmGetBoxContentsOption.CM_GBC_FIRMCODE, firmCode, currentBoxInfo);
+          cm.CmRelease(entry);
           if (boxlist.Length == 0)
             return false;
 
@@ -147,10 +147,8 @@ namespace CMUpdateCommon.CmDemo3x
 
           if (success == false)
           {
-            // On failure CmRelease runs here and then again below, so the handle is released
-            // twice.
             cm.CmRelease(entry);
-            success = false;
+            return false;
           }
           else
           {
