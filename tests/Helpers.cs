@@ -12,7 +12,7 @@ using Microsoft.Win32;
 using OnlineUpdate;
 using Xunit;
 
-// The jobs share the registry, the product's data folder, the temp folder and the display.
+// The tests share the registry, the product's data folder, the temp folder and the display.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests

@@ -17,11 +17,11 @@ namespace CMUpdateCommon
 
       FileStream fs = File.OpenRead(strFile);
       // The result is lowercase hex without separators, 32 characters for an MD5, not Base64.
-      string strBase64 = BitConverter.ToString(md5.ComputeHash(fs)).Replace("-", "").ToLower();
+      string strMd5Hex = BitConverter.ToString(md5.ComputeHash(fs)).Replace("-", "").ToLower();
       fs.Close();
       md5.Dispose();
       fs.Dispose();
-      return strBase64;
+      return strMd5Hex;
     }
 
     /// <summary>

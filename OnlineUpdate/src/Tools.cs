@@ -314,14 +314,12 @@ namespace OnlineUpdate
 
         public static void DownloadFile(Uri u, string pathname)
         {
-            string downloadFileName = pathname;
-
             using (WebClient c = new WebClient())
             {
                 c.Headers.Add(HttpRequestHeader.UserAgent, "Other");
                 c.Headers.Add(HttpRequestHeader.Accept, "application/pdf");
                 ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;
-                c.DownloadFile(u, downloadFileName);
+                c.DownloadFile(u, pathname);
             }
         }
 
